@@ -2,6 +2,8 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
+namespace MobileFileManager
+{
 public class MTAPIEventArgs : EventArgs
 {
     public uint WPARAM;
@@ -57,4 +59,5 @@ public class MTAPIForm : Form
 
         base.WndProc(ref m);
      }
+}
 }
