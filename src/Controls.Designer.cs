@@ -812,7 +812,7 @@ namespace MobileFileManager
 						if (CelType == CEL_TYPE.Tree)
 						{
 							nodes.Clear();
-							for (int i = 0, j = (int)getMFileList; i < e.LPARAM; i++)
+							for (long i = 0, j = (long)getMFileList; i < e.LPARAM; i++)
 							{
 								files[i] = (MTAPI.PFCPFileList)Marshal.PtrToStructure((IntPtr)j, typeof(MTAPI.PFCPFileList));
 								if (i > 0)
@@ -837,7 +837,7 @@ namespace MobileFileManager
 						//フラット階層
 						else if (CelType == CEL_TYPE.List)
 						{
-							for (int i = 0, j = (int)getMFileList; i < e.LPARAM; i++)
+							for (long i = 0, j = (long)getMFileList; i < e.LPARAM; i++)
 							{
 								files[i] = (MTAPI.PFCPFileList)Marshal.PtrToStructure((IntPtr)j, typeof(MTAPI.PFCPFileList));
 								if (files[i].FileName != "" && files[i].FileName != null)
@@ -876,7 +876,7 @@ namespace MobileFileManager
 
 					RunType = RUN_TYPE.Idle;
 					lvFile.Items.Clear();
-					for (int i = 0, j = (int)getMFileList; i < e.LPARAM; i++)
+					for (long i = 0, j = (long)getMFileList; i < e.LPARAM; i++)
 					{
 						files[i] = (MTAPI.PFCPFileList)Marshal.PtrToStructure((IntPtr)j, typeof(MTAPI.PFCPFileList));
 						if (files[i].FileName != "" && files[i].FileName != null)
@@ -1229,7 +1229,8 @@ namespace MobileFileManager
 				int n = 0;
 				System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex("[\\*\\?<>\\\\/\":\\|]");
 				string[] fa = new string[lvFile.SelectedIndices.Count];
-				for (int i = 0, j = (int)getMFileList; i < lvFile.SelectedIndices.Count; i++)
+				long j = (long)getMFileList;
+				for (int i = 0; i < lvFile.SelectedIndices.Count; i++)
 				{
 					int k = lvFile.SelectedIndices[i];
 					MTAPI.PFCPFileList file = (MTAPI.PFCPFileList)lvFile.Items[k].Tag;
@@ -1378,7 +1379,8 @@ namespace MobileFileManager
 				{
 					//選択ファイルからプロテクト無しを抽出＆PFCPFileListに格納
 					int n = 0;
-					for (int i = 0, j = (int)getMFileList; i < lvFile.SelectedIndices.Count; i++)
+					long j = (long)getMFileList;
+					for (int i = 0; i < lvFile.SelectedIndices.Count; i++)
 					{
 						int k = lvFile.SelectedIndices[i];
 						MTAPI.PFCPFileList man_file = (MTAPI.PFCPFileList)lvFile.Items[k].Tag;
