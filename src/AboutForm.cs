@@ -1,3 +1,5 @@
+using System;
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace MobileFileManager
@@ -9,10 +11,10 @@ namespace MobileFileManager
             InitializeComponent();
 
             //アセンブリ情報を表示
-            lProduct.Text = Application.ProductName;
-            lVersion.Text = "Version " + Application.ProductVersion;
-            lCopyright.Text = ((System.Reflection.AssemblyCopyrightAttribute)System.Attribute.GetCustomAttribute(
-                typeof(AboutForm).Assembly, typeof(System.Reflection.AssemblyCopyrightAttribute))).Copyright;
+            Assembly asm = typeof(AboutForm).Assembly;
+            lProduct.Text = ((AssemblyProductAttribute)Attribute.GetCustomAttribute(asm, typeof(AssemblyProductAttribute))).Product;
+            lVersion.Text = "Version " + asm.GetName().Version.ToString();
+            lCopyright.Text = ((AssemblyCopyrightAttribute)Attribute.GetCustomAttribute(asm, typeof(AssemblyCopyrightAttribute))).Copyright;
         }
     }
 }
