@@ -12,7 +12,7 @@ namespace MobileFileManager.Tests
     // A phone folder for the M.T.API stand-in, and MainForm started on it as Program.Main does.
     public class Phone : IDisposable
     {
-        static readonly string[] Settings = { "MTAPI_PHONE", "MTAPI_MODEL", "MTAPI_CONNECT", "MTAPI_SECNUM", "MTAPI_VERSION" };
+        static readonly string[] Settings = { "MTAPI_PHONE", "MTAPI_MODEL", "MTAPI_CONNECT", "MTAPI_SECNUM", "MTAPI_SECFUNC", "MTAPI_VERSION" };
         public readonly string Root = Path.Combine(Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N"));
         public readonly List<string> Dialogs = new List<string>();
         readonly Queue<Action<Form>> answers = new Queue<Action<Form>>();

@@ -10,6 +10,7 @@
  *   MTAPI_MODEL    tree (default) | list | type; anything else: unsupported handset
  *   MTAPI_CONNECT  set: the phone has function 256 and needs hsOpenConnection
  *   MTAPI_SECNUM   the phone's PIN; set: every operation checks it
+ *   MTAPI_SECFUNC  with MTAPI_SECNUM: only these function numbers check it, e.g. ",516,769,"
  *   MTAPI_VERSION  what mtGetDLLVersion answers (920 when unset)
  */
 #include <dirent.h>
@@ -95,13 +96,21 @@ int hsCanUseFunctionE(int func)
 	return 0;
 }
 
+int hsNeedSecNumE(int func)
+{
+	const char *funcs = getenv("MTAPI_SECFUNC");
+	char num[16];
+	snprintf(num, sizeof(num), ",%d,", func);
+	return getenv("MTAPI_SECNUM") != NULL && (!funcs || strstr(funcs, num));
+}
+
 /* 操作の開始: 0 = 開始できない、1 = 結果通知済み、2 = 実行する */
 static int begin(int func)
 {
 	const char *pin = getenv("MTAPI_SECNUM");
 	if (!hsCanUseFunctionE(func) || (hsCanUseFunctionE(256) && !connected && func != 256))
 		return 0;
-	if (pin && (secnum != atoi(pin) || seclen != (int)strlen(pin))) {
+	if (hsNeedSecNumE(func) && (secnum != atoi(pin) || seclen != (int)strlen(pin))) {
 		post(7, 0, 0);
 		return 1;
 	}
@@ -296,11 +305,6 @@ int hsClose(void)
 int hsSetComState(int port, int speed, int timeout)
 {
 	return 1;
-}
-
-int hsNeedSecNumE(int func)
-{
-	return getenv("MTAPI_SECNUM") != NULL;
 }
 
 int hsSetSecNumEx(int num, int length)
