@@ -652,6 +652,17 @@ namespace MobileFileManager
 			btnAbout.Enabled = false;
 		}
 
+		//暗証番号が未入力の場合は入力を求める
+		private void InputSecNum()
+		{
+			if (tbSecNum.Text == "")
+			{
+				SecNumDlg dlg = new SecNumDlg();
+				dlg.ShowDialog();
+				tbSecNum.Text = dlg.GetSecNum();
+			}
+		}
+
 		//Wait（スリープしつつDoEvents）
 		private void Wait(int time)
 		{
@@ -792,12 +803,12 @@ namespace MobileFileManager
 				else if (RunType == RUN_TYPE.GetList)
 				{
 					RunType = RUN_TYPE.Idle;
+					lvFile.Items.Clear();
+					btnDelete.Enabled = false;
 					if (e.LPARAM > 0)
 					{
 						MTAPI.PFCPFileList[] files = new MTAPI.PFCPFileList[e.LPARAM];
 
-						lvFile.Items.Clear();
-						btnDelete.Enabled = false;
 						TreeNodeCollection nodes;
 						if (tvFolder.SelectedNode == null)
 						{
@@ -1017,6 +1028,7 @@ namespace MobileFileManager
 						n = 0;
 						if (MTAPI.hsNeedSecNumE(515))
 						{
+							InputSecNum();
 							MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
 						}
 
@@ -1038,6 +1050,7 @@ namespace MobileFileManager
 						n = 0;
 						if (MTAPI.hsNeedSecNumE(516))
 						{
+							InputSecNum();
 							MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
 						}
 
@@ -1059,6 +1072,7 @@ namespace MobileFileManager
 						n = 0;
 						if (MTAPI.hsNeedSecNumE(517))
 						{
+							InputSecNum();
 							MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
 						}
 
@@ -1199,6 +1213,7 @@ namespace MobileFileManager
 					//暗証番号
 					if (MTAPI.hsNeedSecNumE(257))
 					{
+						InputSecNum();
 						MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
 					}
 					//転送開始
@@ -1260,6 +1275,7 @@ namespace MobileFileManager
 					//暗証番号
 					if (MTAPI.hsNeedSecNumE(514))
 					{
+						InputSecNum();
 						MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
 					}
 					//転送開始
@@ -1408,6 +1424,7 @@ namespace MobileFileManager
 						//暗証番号
 						if (MTAPI.hsNeedSecNumE(769))
 						{
+							InputSecNum();
 							MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
 						}
 						//削除開始
@@ -1450,6 +1467,7 @@ namespace MobileFileManager
 				//暗証番号
 				if (MTAPI.hsNeedSecNumE(769))
 				{
+					InputSecNum();
 					MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
 				}
 				//ファイルリスト取得開始
@@ -1474,6 +1492,7 @@ namespace MobileFileManager
 					n = 0;
 					if (MTAPI.hsNeedSecNumE(515))
 					{
+						InputSecNum();
 						MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
 					}
 
@@ -1495,6 +1514,7 @@ namespace MobileFileManager
 					n = 0;
 					if (MTAPI.hsNeedSecNumE(516))
 					{
+						InputSecNum();
 						MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
 					}
 
@@ -1516,6 +1536,7 @@ namespace MobileFileManager
 					n = 0;
 					if (MTAPI.hsNeedSecNumE(517))
 					{
+						InputSecNum();
 						MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
 					}
 

@@ -142,6 +142,19 @@ namespace MobileFileManager.Tests
                 Assert.Equal(new[] { "r.mid" }, phone.FileNames());
                 Assert.True(File.Exists(phone.TempFolder + "Ringtones/r.mid"));
             }
+            // A PIN that only the melodies need is asked when they are first selected.
+            using (Phone phone = new Phone("Pictures/p.jpg", "Ringtones/r.mid").Answer(f => Type(f, "1234")))
+            {
+                Environment.SetEnvironmentVariable("MTAPI_MODEL", "type");
+                Environment.SetEnvironmentVariable("MTAPI_SECNUM", "1234");
+                Environment.SetEnvironmentVariable("MTAPI_SECFUNC", ",516,");
+                phone.Start();
+                Assert.Empty(phone.Dialogs);
+                phone.Folders.SelectedNode = phone.Folders.Nodes[1];
+                phone.Pump();
+                Assert.Equal(new[] { "暗証番号を入力してください" }, phone.Dialogs);
+                Assert.Equal(new[] { "r.mid" }, phone.FileNames());
+            }
         }
 
         [Fact]
@@ -214,6 +227,16 @@ namespace MobileFileManager.Tests
                 phone.Pump();
                 Assert.False(File.Exists(Path.Combine(phone.Root, "DCIM/a.jpg")));
                 Assert.Equal(new[] { "locked.jpg" }, phone.FileNames());
+            }
+            using (Phone phone = new Phone("last.jpg"))
+            {
+                Environment.SetEnvironmentVariable("MTAPI_MODEL", "list");
+                phone.Start();
+                phone.Select("last.jpg");
+                phone.Get<Button>("btnDelete").PerformClick();
+                phone.Pump();
+                Assert.Empty(phone.FileNames());
+                Assert.False(phone.Get<Button>("btnDelete").Enabled);
             }
         }
 
