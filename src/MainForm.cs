@@ -1093,29 +1093,29 @@ namespace MobileFileManager
 			//Tagに取得済みファイルリストが入っている
 			else
 			{
-				MTAPI.PFCPFileList[] man_file = (MTAPI.PFCPFileList[])e.Node.Tag;
+				MTAPI.PFCPFileList[] files = (MTAPI.PFCPFileList[])e.Node.Tag;
 
 				//無階層
 				if (CelType == CEL_TYPE.Tree)
 				{
-					if (man_file.Length > 1)
+					if (files.Length > 1)
 					{
 						//フォルダ内のファイルのみ表示
 						lvFile.Items.Clear();
 						btnDelete.Enabled = false;
 
-						for (int i = 1; i < man_file.Length; i++)
+						for (int i = 1; i < files.Length; i++)
 						{
-							if (man_file[i].FileName != "" && man_file[i].FileName != null)
+							if (files[i].FileName != "" && files[i].FileName != null)
 							{
-								ListViewItem lv = AddFile(man_file[i]);
-								lv.Tag = man_file[i];
+								ListViewItem lv = AddFile(files[i]);
+								lv.Tag = files[i];
 							}
 						}
 					}
 					else
 					{
-						MTAPI.hsSetPath(ref man_file[0]);
+						MTAPI.hsSetPath(ref files[0]);
 						RunType = RUN_TYPE.GetList;
 						this.n = 0;
 						if (MTAPI.hsStartGetFileList(getMFileList, MAX_FILE_NUM))
@@ -1134,12 +1134,12 @@ namespace MobileFileManager
 					lvFile.Items.Clear();
 					btnDelete.Enabled = false;
 
-					for (int i = 0; i < man_file.Length; i++)
+					for (int i = 0; i < files.Length; i++)
 					{
-						if (man_file[i].FileName != "" && man_file[i].FileName != null)
+						if (files[i].FileName != "" && files[i].FileName != null)
 						{
-							ListViewItem lv = AddFile(man_file[i]);
-							lv.Tag = man_file[i];
+							ListViewItem lv = AddFile(files[i]);
+							lv.Tag = files[i];
 						}
 					}
 				}
@@ -1205,8 +1205,8 @@ namespace MobileFileManager
 						MTAPI.PFCPFileList folder = new MTAPI.PFCPFileList();
 						if (tvFolder.SelectedNode != null)
 						{
-							MTAPI.PFCPFileList[] manfolas = (MTAPI.PFCPFileList[])tvFolder.SelectedNode.Tag;
-							folder = manfolas[0];
+							MTAPI.PFCPFileList[] folderFiles = (MTAPI.PFCPFileList[])tvFolder.SelectedNode.Tag;
+							folder = folderFiles[0];
 						}
 						MTAPI.hsSetPath(ref folder);
 					}
@@ -1253,7 +1253,7 @@ namespace MobileFileManager
 					{
 						fa[n] = TempFolder + reg.Replace(lvFile.Items[k].SubItems[0].Text, "_");
 						file.LocalFileName = fa[n];
-						Marshal.StructureToPtr((object)file, (IntPtr)j, false);
+						Marshal.StructureToPtr(file, (IntPtr)j, false);
 						j += Marshal.SizeOf(typeof(MTAPI.PFCPFileList));
 						n++;
 					}
@@ -1267,8 +1267,8 @@ namespace MobileFileManager
 						MTAPI.PFCPFileList folder = new MTAPI.PFCPFileList();
 						if (tvFolder.SelectedNode != null)
 						{
-							MTAPI.PFCPFileList[] manfolas = (MTAPI.PFCPFileList[])tvFolder.SelectedNode.Tag;
-							folder = manfolas[0];
+							MTAPI.PFCPFileList[] folderFiles = (MTAPI.PFCPFileList[])tvFolder.SelectedNode.Tag;
+							folder = folderFiles[0];
 						}
 						MTAPI.hsSetPath(ref folder);
 					}
@@ -1283,12 +1283,10 @@ namespace MobileFileManager
 					this.n = 0;
 					if (MTAPI.hsStartGetFiles(getMFileList, n))
 					{
-						string[] faf ;
-						faf = new string[n];
+						string[] faf = new string[n];
 						Array.Copy(fa, faf, n);
-						DataObject convd = new DataObject(DataFormats.FileDrop, faf);
-						DragDropEffects dropd = DragDropEffects.Copy;
-						lvFile.DoDragDrop(convd, dropd);
+						DataObject data = new DataObject(DataFormats.FileDrop, faf);
+						lvFile.DoDragDrop(data, DragDropEffects.Copy);
 					}
 					else
 					{
@@ -1310,13 +1308,12 @@ namespace MobileFileManager
 				for (i = 0; i < lvFile.SelectedIndices.Count; i++)
 				{
 					k = lvFile.SelectedIndices[i];
-					MTAPI.PFCPFileList man_file = (MTAPI.PFCPFileList)lvFile.Items[k].Tag;
-					fa[i] = man_file.LocalFileName;
+					MTAPI.PFCPFileList file = (MTAPI.PFCPFileList)lvFile.Items[k].Tag;
+					fa[i] = file.LocalFileName;
 				}
 				//ドラッグ開始
-				DataObject convd = new DataObject(DataFormats.FileDrop, fa);
-				DragDropEffects dropd = DragDropEffects.Copy;
-				lvFile.DoDragDrop(convd, dropd);
+				DataObject data = new DataObject(DataFormats.FileDrop, fa);
+				lvFile.DoDragDrop(data, DragDropEffects.Copy);
 			}
 		}
 
@@ -1399,10 +1396,10 @@ namespace MobileFileManager
 					for (int i = 0; i < lvFile.SelectedIndices.Count; i++)
 					{
 						int k = lvFile.SelectedIndices[i];
-						MTAPI.PFCPFileList man_file = (MTAPI.PFCPFileList)lvFile.Items[k].Tag;
-						if(man_file.Protect == 0)
+						MTAPI.PFCPFileList file = (MTAPI.PFCPFileList)lvFile.Items[k].Tag;
+						if(file.Protect == 0)
 						{
-							Marshal.StructureToPtr((object)man_file, (IntPtr)j, false);
+							Marshal.StructureToPtr(file, (IntPtr)j, false);
 							j += Marshal.SizeOf(typeof(MTAPI.PFCPFileList));
 							n++;
 						}
@@ -1416,8 +1413,8 @@ namespace MobileFileManager
 							MTAPI.PFCPFileList folder = new MTAPI.PFCPFileList();
 							if (tvFolder.SelectedNode != null)
 							{
-								MTAPI.PFCPFileList[] manfolas = (MTAPI.PFCPFileList[])tvFolder.SelectedNode.Tag;
-								folder = manfolas[0];
+								MTAPI.PFCPFileList[] folderFiles = (MTAPI.PFCPFileList[])tvFolder.SelectedNode.Tag;
+								folder = folderFiles[0];
 							}
 							MTAPI.hsSetPath(ref folder);
 						}
@@ -1459,8 +1456,8 @@ namespace MobileFileManager
 					MTAPI.PFCPFileList folder = new MTAPI.PFCPFileList();
 					if (tvFolder.SelectedNode != null)
 					{
-						MTAPI.PFCPFileList[] manfolas = (MTAPI.PFCPFileList[])tvFolder.SelectedNode.Tag;
-						folder = manfolas[0];
+						MTAPI.PFCPFileList[] folderFiles = (MTAPI.PFCPFileList[])tvFolder.SelectedNode.Tag;
+						folder = folderFiles[0];
 					}
 					MTAPI.hsSetPath(ref folder);
 				}
