@@ -411,9 +411,9 @@ namespace MobileFileManager
 			}
 
 			//暗証番号が要求された場合
-			if (bSuccess && MTAPI.hsCanUseFunctionE(256))
+			if (bSuccess && MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_OpenConnection))
 			{
-				if (MTAPI.hsNeedSecNumE(256))
+				if (MTAPI.hsNeedSecNumE(MTAPI.FUNCTION.HS_MT_OpenConnection))
 				{
 					SecNumDlg dlg = new SecNumDlg();
 					dlg.ShowDialog();
@@ -426,17 +426,17 @@ namespace MobileFileManager
 				RunType = RUN_TYPE.OpenConnection;
 
 				//階層の種類を判定
-				if (MTAPI.hsCanUseFunctionE(14))
+				if (MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_SetPath))
 				{
 					CelType = CEL_TYPE.Tree;
 				}
-				else if (MTAPI.hsCanUseFunctionE(513))
+				else if (MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_StartGetFileList))
 				{
 					tvFolder.Nodes.Add(new TreeNode("データフォルダ"));
 					tvFolder.SelectedNode = tvFolder.Nodes[0];
 					CelType = CEL_TYPE.List;
 				}
-				else if (MTAPI.hsCanUseFunctionE(515) && MTAPI.hsCanUseFunctionE(516) && MTAPI.hsCanUseFunctionE(517))
+				else if (MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_StartGetAllPictures) && MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_StartGetAllRingtones) && MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_StartGetAllMovies))
 				{
 					tvFolder.Nodes.AddRange(new TreeNode[]{
 						new TreeNode("ピクチャー"),
@@ -475,12 +475,12 @@ namespace MobileFileManager
 			MTAPI.hsSetTempDirectory(TempFolder);
 
 			//接続開始済みの場合は接続完了の通知で続きを行う
-			if (MTAPI.hsCanUseFunctionE(256))
+			if (MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_OpenConnection))
 			{
 				return;
 			}
 
-			if (MTAPI.hsCanUseFunctionE(14))
+			if (MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_SetPath))
 			{
 				MTAPI.PFCPFileList folder =new MTAPI.PFCPFileList();
 				MTAPI.hsSetPath(ref folder);
@@ -488,7 +488,7 @@ namespace MobileFileManager
 				CelType = CEL_TYPE.Tree;
 				n = 0;
 
-				if (MTAPI.hsNeedSecNumE(513))
+				if (MTAPI.hsNeedSecNumE(MTAPI.FUNCTION.HS_MT_StartGetFileList))
 				{
 					SecNumDlg dlg = new SecNumDlg();
 					dlg.ShowDialog();
@@ -503,7 +503,7 @@ namespace MobileFileManager
 					StartInit();
 				}
 			}
-			else if (MTAPI.hsCanUseFunctionE(513))
+			else if (MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_StartGetFileList))
 			{
 				int n = tvFolder.Nodes.Add(new TreeNode("データフォルダ"));
 				tvFolder.SelectedNode = tvFolder.Nodes[n];
@@ -511,7 +511,7 @@ namespace MobileFileManager
 				CelType = CEL_TYPE.List;
 				this.n = 0;
 
-				if (MTAPI.hsNeedSecNumE(513))
+				if (MTAPI.hsNeedSecNumE(MTAPI.FUNCTION.HS_MT_StartGetFileList))
 				{
 					SecNumDlg dlg = new SecNumDlg();
 					dlg.ShowDialog();
@@ -527,7 +527,7 @@ namespace MobileFileManager
 					StartInit();
 				}
 			}
-			else if (MTAPI.hsCanUseFunctionE(515) && MTAPI.hsCanUseFunctionE(516) && MTAPI.hsCanUseFunctionE(517))
+			else if (MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_StartGetAllPictures) && MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_StartGetAllRingtones) && MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_StartGetAllMovies))
 			{
 				tvFolder.Nodes.AddRange(new TreeNode[]{
 					new TreeNode("ピクチャー"),
@@ -539,7 +539,7 @@ namespace MobileFileManager
 				CelType = CEL_TYPE.Type;
 				n = 0;
 
-				if (MTAPI.hsNeedSecNumE(515))
+				if (MTAPI.hsNeedSecNumE(MTAPI.FUNCTION.HS_MT_StartGetAllPictures))
 				{
 					SecNumDlg dlg = new SecNumDlg();
 					dlg.ShowDialog();
@@ -990,7 +990,7 @@ namespace MobileFileManager
 					{
 						btnRefresh.Enabled = true;
 					}
-					if (!MTAPI.hsIsConnect() && MTAPI.hsCanUseFunctionE(256))
+					if (!MTAPI.hsIsConnect() && MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_OpenConnection))
 					{
 						btnConnect.Enabled = true;
 					}
@@ -1026,7 +1026,7 @@ namespace MobileFileManager
 					{
 						RunType = RUN_TYPE.GetPic;
 						n = 0;
-						if (MTAPI.hsNeedSecNumE(515))
+						if (MTAPI.hsNeedSecNumE(MTAPI.FUNCTION.HS_MT_StartGetAllPictures))
 						{
 							InputSecNum();
 							MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
@@ -1048,7 +1048,7 @@ namespace MobileFileManager
 					{
 						RunType = RUN_TYPE.GetMelody;
 						n = 0;
-						if (MTAPI.hsNeedSecNumE(516))
+						if (MTAPI.hsNeedSecNumE(MTAPI.FUNCTION.HS_MT_StartGetAllRingtones))
 						{
 							InputSecNum();
 							MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
@@ -1070,7 +1070,7 @@ namespace MobileFileManager
 					{
 						RunType = RUN_TYPE.GetMovie;
 						n = 0;
-						if (MTAPI.hsNeedSecNumE(517))
+						if (MTAPI.hsNeedSecNumE(MTAPI.FUNCTION.HS_MT_StartGetAllMovies))
 						{
 							InputSecNum();
 							MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
@@ -1200,7 +1200,7 @@ namespace MobileFileManager
 				if (i > 0)
 				{
 					//フォルダ情報
-					if (MTAPI.hsCanUseFunctionE(14))
+					if (MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_SetPath))
 					{
 						MTAPI.PFCPFileList folder = new MTAPI.PFCPFileList();
 						if (tvFolder.SelectedNode != null)
@@ -1211,7 +1211,7 @@ namespace MobileFileManager
 						MTAPI.hsSetPath(ref folder);
 					}
 					//暗証番号
-					if (MTAPI.hsNeedSecNumE(257))
+					if (MTAPI.hsNeedSecNumE(MTAPI.FUNCTION.HS_MT_StartPutFiles))
 					{
 						InputSecNum();
 						MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
@@ -1262,7 +1262,7 @@ namespace MobileFileManager
                 if (n > 0)
                 {
 					//フォルダ情報
-					if (MTAPI.hsCanUseFunctionE(14))
+					if (MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_SetPath))
 					{
 						MTAPI.PFCPFileList folder = new MTAPI.PFCPFileList();
 						if (tvFolder.SelectedNode != null)
@@ -1273,7 +1273,7 @@ namespace MobileFileManager
 						MTAPI.hsSetPath(ref folder);
 					}
 					//暗証番号
-					if (MTAPI.hsNeedSecNumE(514))
+					if (MTAPI.hsNeedSecNumE(MTAPI.FUNCTION.HS_MT_StartGetFiles))
 					{
 						InputSecNum();
 						MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
@@ -1347,7 +1347,7 @@ namespace MobileFileManager
 				if (CelType == CEL_TYPE.Tree || CelType == CEL_TYPE.List)
 				{
 					//個別削除対応
-					if (MTAPI.hsCanUseFunctionE(769))
+					if (MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_StartDeleteFiles))
 					{
 						//選択ファイルからプロテクト無しを選ぶ
 						int n = 0;
@@ -1388,7 +1388,7 @@ namespace MobileFileManager
 			if (CelType == CEL_TYPE.Tree || CelType == CEL_TYPE.List)
 			{
 				//個別削除対応
-				if (MTAPI.hsCanUseFunctionE(769))
+				if (MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_StartDeleteFiles))
 				{
 					//選択ファイルからプロテクト無しを抽出＆PFCPFileListに格納
 					int n = 0;
@@ -1408,7 +1408,7 @@ namespace MobileFileManager
                     if (n > 0)
                     {
 						//フォルダ情報
-						if (MTAPI.hsCanUseFunctionE(14))
+						if (MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_SetPath))
 						{
 							MTAPI.PFCPFileList folder = new MTAPI.PFCPFileList();
 							if (tvFolder.SelectedNode != null)
@@ -1419,7 +1419,7 @@ namespace MobileFileManager
 							MTAPI.hsSetPath(ref folder);
 						}
 						//暗証番号
-						if (MTAPI.hsNeedSecNumE(769))
+						if (MTAPI.hsNeedSecNumE(MTAPI.FUNCTION.HS_MT_StartDeleteFiles))
 						{
 							InputSecNum();
 							MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
@@ -1451,7 +1451,7 @@ namespace MobileFileManager
 			if (CelType == CEL_TYPE.Tree || CelType == CEL_TYPE.List)
 			{
 				//フォルダ情報
-				if (MTAPI.hsCanUseFunctionE(14))
+				if (MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_SetPath))
 				{
 					MTAPI.PFCPFileList folder = new MTAPI.PFCPFileList();
 					if (tvFolder.SelectedNode != null)
@@ -1462,7 +1462,7 @@ namespace MobileFileManager
 					MTAPI.hsSetPath(ref folder);
 				}
 				//暗証番号
-				if (MTAPI.hsNeedSecNumE(769))
+				if (MTAPI.hsNeedSecNumE(MTAPI.FUNCTION.HS_MT_StartDeleteFiles))
 				{
 					InputSecNum();
 					MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
@@ -1487,7 +1487,7 @@ namespace MobileFileManager
 				{
 					RunType = RUN_TYPE.GetPic;
 					n = 0;
-					if (MTAPI.hsNeedSecNumE(515))
+					if (MTAPI.hsNeedSecNumE(MTAPI.FUNCTION.HS_MT_StartGetAllPictures))
 					{
 						InputSecNum();
 						MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
@@ -1509,7 +1509,7 @@ namespace MobileFileManager
 				{
 					RunType = RUN_TYPE.GetMelody;
 					n = 0;
-					if (MTAPI.hsNeedSecNumE(516))
+					if (MTAPI.hsNeedSecNumE(MTAPI.FUNCTION.HS_MT_StartGetAllRingtones))
 					{
 						InputSecNum();
 						MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
@@ -1531,7 +1531,7 @@ namespace MobileFileManager
 				{
 					RunType = RUN_TYPE.GetMovie;
 					n = 0;
-					if (MTAPI.hsNeedSecNumE(517))
+					if (MTAPI.hsNeedSecNumE(MTAPI.FUNCTION.HS_MT_StartGetAllMovies))
 					{
 						InputSecNum();
 						MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
@@ -1555,9 +1555,9 @@ namespace MobileFileManager
 		private void btnConnect_Click(object sender, EventArgs e)
 		{
 			//暗証番号が必要な場合
-			if (MTAPI.hsCanUseFunctionE(256))
+			if (MTAPI.hsCanUseFunctionE(MTAPI.FUNCTION.HS_MT_OpenConnection))
 			{
-				if (MTAPI.hsNeedSecNumE(256))
+				if (MTAPI.hsNeedSecNumE(MTAPI.FUNCTION.HS_MT_OpenConnection))
 				{
 					MTAPI.hsSetSecNumEx(Convert.ToInt32(tbSecNum.Text), tbSecNum.Text.Length);
 				}

@@ -143,7 +143,7 @@ class MTAPI
     public static extern Boolean hsClose();
     
     [DllImport("mtapi.dll")]
-    public static extern Boolean hsCanUseFunctionE(Int32 Func);
+    public static extern Boolean hsCanUseFunctionE(FUNCTION Func);
 
     [DllImport("mtapi.dll", CharSet = CharSet.Ansi)]
     public static extern Boolean hsSetTempDirectory(string Directory);
@@ -153,7 +153,7 @@ class MTAPI
     [DllImport("mtapi.dll")]
     public static extern Boolean hsSetSecNumEx(Int32 SecNum,Int32 Length);
     [DllImport("mtapi.dll")]
-    public static extern Boolean hsNeedSecNumE(Int32 Func);
+    public static extern Boolean hsNeedSecNumE(FUNCTION Func);
     
     [DllImport("mtapi.dll", CharSet = CharSet.Ansi)]
     public static extern Int32 hsCheckFileType(string Type);
