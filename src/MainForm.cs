@@ -716,44 +716,44 @@ namespace MobileFileManager
 		{
 			UInt16 ln = (UInt16)(e.LPARAM);
 			UInt16 wn = (UInt16)(e.LPARAM >> 16);
-			switch (e.WPARAM)
+			switch ((MTAPI.MESSAGE)e.WPARAM)
 			{
-			case 0x1001: //送信開始
+			case MTAPI.MESSAGE.ER_PFCP_STARTSEND: //送信開始
 				n++;
 				if (RunType == RUN_TYPE.DelFiles)
 					tsslStatus.Text = n.ToString() + "ファイル目";
 				else
 					tsslStatus.Text = n.ToString() + "ファイル目：" + ln.ToString() + "/" + wn.ToString();
 				break;
-			case 0x1002: //送信中
-			case 0x1003: //送信終了
+			case MTAPI.MESSAGE.ER_PFCP_SENDING: //送信中
+			case MTAPI.MESSAGE.ER_PFCP_ENDSEND: //送信終了
 				if (RunType == RUN_TYPE.DelFiles)
 					tsslStatus.Text = n.ToString() + "ファイル目";
 				else
 					tsslStatus.Text = n.ToString() + "ファイル目：" + ln.ToString() + "/" + wn.ToString();
 				break;
-			case 0x1011: //受信開始
+			case MTAPI.MESSAGE.ER_PFCP_STARTRECEIVE: //受信開始
 				n++;
 				if (RunType == RUN_TYPE.GetList)
 					tsslStatus.Text = n.ToString() + "フォルダ目：" + ln.ToString() + "/" + wn.ToString();
 				else
 					tsslStatus.Text = n.ToString() + "ファイル目：" + ln.ToString() + "/" + wn.ToString();
 				break;
-			case 0x1012: //受信中
-			case 0x1013: //受信終了
+			case MTAPI.MESSAGE.ER_PFCP_RECEIVING: //受信中
+			case MTAPI.MESSAGE.ER_PFCP_ENDRECEIVE: //受信終了
 				if (RunType == RUN_TYPE.GetList)
 					tsslStatus.Text = n.ToString() + "フォルダ目：" + ln.ToString() + "/" + wn.ToString();
 				else
 					tsslStatus.Text = n.ToString() + "ファイル目：" + ln.ToString() + "/" + wn.ToString();
 				break;
-			case 0x1000:
+			case MTAPI.MESSAGE.ER_PFCP_SETTING:
 				tsslStatus.Text = "通信設定中：" + ln.ToString() + "/" + wn.ToString();
 				break;
-			case 0x1014:
+			case MTAPI.MESSAGE.ER_PFCP_RECEIVEFILEINFO:
 				tsslStatus.Text = "ファイル情報取得中：" + ln.ToString() + "/" + wn.ToString();
 				break;
-			case 0x0000: //処理成功
-			case 0x1F00:
+			case MTAPI.MESSAGE.ER_PFCP_SUCCESS: //処理成功
+			case MTAPI.MESSAGE.ER_PFCP_KC_SUCCESS:
 				//処理種別により分岐
 				if (RunType == RUN_TYPE.OpenConnection)
 				{
@@ -922,53 +922,53 @@ namespace MobileFileManager
 				//ステータスを終了に
 				tsslStatus.Text = "";
 				break;
-			case 0x1F02:
+			case MTAPI.MESSAGE.ER_PFCP_KC_COMERROR:
 				tsslStatus.Text = "通信エラー(再度実行してみてください)。";
 				RunType = RUN_TYPE.Idle;
 				break;
-			case 0x0001:
-			case 0x1F01:
+			case MTAPI.MESSAGE.ER_PFCP_CANCEL:
+			case MTAPI.MESSAGE.ER_PFCP_KC_CANCEL:
 				tsslStatus.Text = "通信を中断しました。";
 				RunType = RUN_TYPE.Idle;
 				break;
-			case 0x0002:
+			case MTAPI.MESSAGE.ER_PFCP_STOP:
 				tsslStatus.Text = "通信が中断されました。";
 				RunType = RUN_TYPE.Idle;
 				break;
-			case 0x0003:
+			case MTAPI.MESSAGE.ER_PFCP_TIMEOUT:
 				tsslStatus.Text = "通信がタイムアウトしました。";
 				RunType = RUN_TYPE.Idle;
 				break;
-			case 0x0004:
+			case MTAPI.MESSAGE.ER_PFCP_BADMODEL:
 				tsslStatus.Text = "携帯の機種が間違っています。";
 				RunType = RUN_TYPE.Idle;
 				break;
-			case 0x0005:
+			case MTAPI.MESSAGE.ER_PFCP_COMERROR:
 				tsslStatus.Text = "通信エラー。";
 				RunType = RUN_TYPE.Idle;
 				break;
-			case 0x0006:
+			case MTAPI.MESSAGE.ER_PFCP_MEMERROR:
 				tsslStatus.Text = "メモリの確保に失敗しました。";
 				RunType = RUN_TYPE.Idle;
 				break;
-			case 0x0007:
+			case MTAPI.MESSAGE.ER_PFCP_BADCODE:
 				tsslStatus.Text = "暗証番号が違います。";
 				RunType = RUN_TYPE.Idle;
 				break;
-			case 0x0008:
+			case MTAPI.MESSAGE.ER_PFCP_FILEERROR:
 				tsslStatus.Text = "ファイルの読み込みに失敗しました。";
 				RunType = RUN_TYPE.Idle;
 				break;
-			case 0x2000:
+			case MTAPI.MESSAGE.ER_PFCP_NEEDOPARATION:
 				tsslStatus.Text = "通信を続けるには携帯の操作が必要です。";
 				break;
-			case 0x2001:
+			case MTAPI.MESSAGE.ER_PFCP_INPUTPASSWORD:
 				tsslStatus.Text = "暗証番号を携帯に入力してください。";
 				break;
-			case 0x2002:
+			case MTAPI.MESSAGE.ER_PFCP_INPUTVALIDATION:
 				tsslStatus.Text = "認証番号(0000)を携帯に入力してください。";
 				break;
-			case 0x2003:
+			case MTAPI.MESSAGE.ER_PFCP_INPUTPASSVALID:
 				tsslStatus.Text = "暗証番号・認証番号(0000)を携帯に入力してください。";
 				break;
 			default:
